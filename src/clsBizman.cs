@@ -175,10 +175,9 @@ namespace OAP
             SqlTransaction trans = null;
             try
             {
-                // Unlike the other methods, this one calls Open without checking the state first,
-                // so it throws if the shared connection is already open. The catch then returns
-                // false with no transaction to roll back.
-                cnnCls.Open();
+                // The shared connection may be open already from another call; it is opened only
+                // when closed, as in the other methods.
+                if (cnnCls.State == ConnectionState.Closed) cnnCls.Open();
                 trans = cnnCls.BeginTransaction();
                 cmd.Transaction = trans;
 

@@ -871,10 +871,7 @@ namespace OAP
 
                     try
                     {
-                        // The value is converted to Int32 before being stored in a decimal, so
-                        // fractional kilograms are rounded. For example, 12.5 becomes 12, since
-                        // Convert rounds to even.
-                        mvarBagKgs = Convert.ToInt32(myReader["BagKgs"]);
+                        mvarBagKgs = Convert.ToDecimal(myReader["BagKgs"]);
                     }
                     catch
                     { }
@@ -888,7 +885,7 @@ namespace OAP
 
                     try
                     {
-                        mvarCgoKgs = Convert.ToInt32(myReader["CgoKgs"]);
+                        mvarCgoKgs = Convert.ToDecimal(myReader["CgoKgs"]);
                     }
                     catch
                     { }
@@ -902,7 +899,7 @@ namespace OAP
 
                     try
                     {
-                        mvarMailKgs = Convert.ToInt32(myReader["MailKgs"]);
+                        mvarMailKgs = Convert.ToDecimal(myReader["MailKgs"]);
                     }
                     catch
                     { }
@@ -916,14 +913,14 @@ namespace OAP
 
                     try
                     {
-                        mvarTransferKgs = Convert.ToInt32(myReader["TransferKgs"]);
+                        mvarTransferKgs = Convert.ToDecimal(myReader["TransferKgs"]);
                     }
                     catch
                     { }
 
                     try
                     {
-                        mvarOffloadKgs = Convert.ToInt32(myReader["OffloadKgs"]);
+                        mvarOffloadKgs = Convert.ToDecimal(myReader["OffloadKgs"]);
                     }
                     catch
                     { }
