@@ -24,7 +24,7 @@ namespace OAP.Tests
             process = Process.Start(new ProcessStartInfo("dotnet",
                 $"\"{root}/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll\" {port} \"{root}/src/OAP.sql\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
-            process.StandardOutput.ReadLine();
+            if (process.StandardOutput.ReadLine() == null) throw new InvalidOperationException("the SQL Server stand-in did not start");
             clsGlobal.connection_string = ConnectionString(port);
             clsGlobal.bizman.ConnectionString = clsGlobal.connection_string;
             clsGlobal.BaseStation = "DXB";
