@@ -105,8 +105,8 @@ namespace OAP.Tests
         {
             new clsBizman().Tracking(42, new DateTime(2026, 12, 14, 9, 30, 0), 3);
 
-            Assert.Equal("PC1|tester|DXB|3|2026-12-14 09:30:00", Scalar(
-                "SELECT Computer || '|' || UserId || '|' || BaseStation || '|' || Status || '|' || [Date] FROM Tracking WHERE RequestId = @p0", 42));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Tracking WHERE RequestId = @p0 AND [Date] = @p1 AND Computer = @p2 " +
+                "AND UserId = @p3 AND BaseStation = @p4 AND Status = @p5", 42, new DateTime(2026, 12, 14, 9, 30, 0), "PC1", "tester", "DXB", 3)));
         }
 
         [Fact]
