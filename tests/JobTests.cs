@@ -103,10 +103,11 @@ namespace OAP.Tests
         [Fact]
         public void TrackingWritesTheRowWithThisWorkstation()
         {
-            new clsBizman().Tracking(42, new DateTime(2026, 12, 14, 9, 30, 0), 3);
+            var date = new DateTime(2026, 12, 14, 9, 30, 0);
+            new clsBizman().Tracking(42, date, 3);
 
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Tracking WHERE RequestId = @p0 AND [Date] = @p1 AND Computer = @p2 " +
-                "AND UserId = @p3 AND BaseStation = @p4 AND Status = @p5", 42, new DateTime(2026, 12, 14, 9, 30, 0), "PC1", "tester", "DXB", 3)));
+                "AND UserId = @p3 AND BaseStation = @p4 AND Status = @p5", 42, date, "PC1", "tester", "DXB", 3)));
         }
 
         [Fact]
