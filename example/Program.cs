@@ -28,7 +28,8 @@ class Program
             Console.WriteLine("workstation: {0} {1} {2}", row["Mac"], row["Computer"], row["BaseStation"]);
 
         foreach (string flightNo in args.Skip(2))
-            bizman.InsertFlight(flightNo, date, "", "", "", "", "", "", "", 0, 0, 0, 0, 0, 0, 0m, 0, 0m, 0m, "", "");
+            if (!bizman.InsertFlight(flightNo, date, "", "", "", "", "", "", "", 0, 0, 0, 0, 0, 0, 0m, 0, 0m, 0m, "", ""))
+                Console.WriteLine("flight {0} not saved", flightNo);
 
         foreach (DataRow row in new clsFlight().GetByDate(date).Rows)
         {

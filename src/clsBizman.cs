@@ -53,9 +53,10 @@ namespace OAP
 
         /// <summary>
         /// The times are passed through as strings exactly as given. Passenger and load counts go
-        /// in as Int and weights as Decimal, with the station taken from clsGlobal.
+        /// in as Int and weights as Decimal, with the station taken from clsGlobal. It returns
+        /// false on any error.
         /// </summary>
-        public void InsertFlight(string FlightNo, DateTime FlightDate, string ACRegNo, string ACType, string Route, string ScheduledTime, string ActualTime, string EstimatedTime, string ChockTime, int ADL, int CHD, int INF, int F, int C, int BagPcs, decimal BagKgs, int CgoPcs, decimal CgoKgs, decimal TransferKgs, string ParkingBay, string Gate)
+        public bool InsertFlight(string FlightNo, DateTime FlightDate, string ACRegNo, string ACType, string Route, string ScheduledTime, string ActualTime, string EstimatedTime, string ChockTime, int ADL, int CHD, int INF, int F, int C, int BagPcs, decimal BagKgs, int CgoPcs, decimal CgoKgs, decimal TransferKgs, string ParkingBay, string Gate)
         {
             try
             {
@@ -91,22 +92,21 @@ namespace OAP
                 cmd.Parameters.Add("@ParkingBay", SqlDbType.VarChar).Value = ParkingBay;
                 cmd.Parameters.Add("@Gate", SqlDbType.VarChar).Value = Gate;
 
-                // The result is not checked. Any exception is swallowed below, so the caller
-                // cannot tell whether the row was written.
                 cmd.ExecuteNonQuery();
                 cmd.Dispose();
+                return true;
             }
             catch (Exception)
             {
-                
+                return false;
             }
         }
 
         /// <summary>
         /// Records a status entry for a request, tagged with this workstation, the user and the
-        /// station from clsGlobal. Failures are silent.
+        /// station from clsGlobal. It returns false on any error.
         /// </summary>
-        public void Tracking(int RequestId, DateTime Date, int Status)
+        public bool Tracking(int RequestId, DateTime Date, int Status)
         {
             try
             {
@@ -126,10 +126,11 @@ namespace OAP
                
                 cmd.ExecuteNonQuery();
                 cmd.Dispose();
+                return true;
             }
             catch (Exception)
             {
-                
+                return false;
             }
         }
 

@@ -804,126 +804,126 @@ namespace OAP
                     // The column read is CkiRow, not CkiRows.
                     mvarCkiRows = Convert.ToString(myReader["CkiRow"]);
                     
-                    // Each count has its own try, so a NULL or missing column leaves the field at
-                    // its previous value, which comes from ResetAll or an earlier load.
+                    // Each count has its own try, so a NULL or missing column sets the field to 0
+                    // and the load carries on.
                     try
                     {
                         mvarADL = Convert.ToInt32(myReader["ADL"]);
                     }
                     catch
-                    { }
+                    { mvarADL = 0; }
 
                     try
                     {
                         mvarCHD = Convert.ToInt32(myReader["CHD"]);
                     }
                     catch
-                    { }
+                    { mvarCHD = 0; }
 
                     try
                     {
                         mvarINF = Convert.ToInt32(myReader["INF"]);
                     }
                     catch
-                    { }
+                    { mvarINF = 0; }
 
                     try
                     {
                         mvarF = Convert.ToInt32(myReader["F"]);
                     }
                     catch
-                    { }
+                    { mvarF = 0; }
 
                     try
                     {
                         mvarC = Convert.ToInt32(myReader["C"]);
                     }
                     catch
-                    { }
+                    { mvarC = 0; }
 
                     try
                     {
                         mvarADL2 = Convert.ToInt32(myReader["ADL2"]);
                     }
                     catch
-                    { }
+                    { mvarADL2 = 0; }
 
                     try
                     {
                         mvarCHD2 = Convert.ToInt32(myReader["CHD2"]);
                     }
                     catch
-                    { }
+                    { mvarCHD2 = 0; }
 
                     try
                     {
                         mvarINF2 = Convert.ToInt32(myReader["INF2"]);
                     }
                     catch
-                    { }
+                    { mvarINF2 = 0; }
 
                     try
                     {
                         mvarFOC = Convert.ToInt32(myReader["FOC"]);
                     }
                     catch
-                    { }
+                    { mvarFOC = 0; }
 
                     try
                     {
                         mvarBagKgs = Convert.ToDecimal(myReader["BagKgs"]);
                     }
                     catch
-                    { }
+                    { mvarBagKgs = 0; }
 
                     try
                     {
                         mvarBagPcs = Convert.ToInt32(myReader["BagPcs"]);
                     }
                     catch
-                    { }
+                    { mvarBagPcs = 0; }
 
                     try
                     {
                         mvarCgoKgs = Convert.ToDecimal(myReader["CgoKgs"]);
                     }
                     catch
-                    { }
+                    { mvarCgoKgs = 0; }
 
                     try
                     {
                         mvarCgoPcs = Convert.ToInt32(myReader["CgoPcs"]);
                     }
                     catch
-                    { }
+                    { mvarCgoPcs = 0; }
 
                     try
                     {
                         mvarMailKgs = Convert.ToDecimal(myReader["MailKgs"]);
                     }
                     catch
-                    { }
+                    { mvarMailKgs = 0; }
 
                     try
                     {
                         mvarMailPcs = Convert.ToInt32(myReader["MailPcs"]);
                     }
                     catch
-                    { }
+                    { mvarMailPcs = 0; }
 
                     try
                     {
                         mvarTransferKgs = Convert.ToDecimal(myReader["TransferKgs"]);
                     }
                     catch
-                    { }
+                    { mvarTransferKgs = 0; }
 
                     try
                     {
                         mvarOffloadKgs = Convert.ToDecimal(myReader["OffloadKgs"]);
                     }
                     catch
-                    { }
+                    { mvarOffloadKgs = 0; }
 
                     mvarTerminal = Convert.ToString(myReader["Terminal"]);
                     mvarLobby = Convert.ToString(myReader["Lobby"]);
@@ -946,8 +946,9 @@ namespace OAP
             finally
             {
                 // The reader may already be closed here. Calling Close a second time has no
-                // further effect.
+                // further effect. The connection goes back to the pool until the next load.
                 if (myReader != null) myReader.Close();
+                cnnCls.Close();
             }
 
         }
@@ -996,9 +997,7 @@ namespace OAP
             mvarFlightNo = string.Empty;
             mvarLinkedFlight = 0;
             mvarArrDep = "A";
-            // DateTime.Parse uses the current culture, so the text month name "Jan" depends on the
-            // culture accepting English month names.
-            mvarFlightDate = DateTime.Parse("01-Jan-1990");
+            mvarFlightDate = new DateTime(1990, 1, 1);
             mvarACRegNo = string.Empty;
             mvarACType = string.Empty;
             mvarRoute = string.Empty;
@@ -1027,7 +1026,7 @@ namespace OAP
             mvarSource = "USR";
             mvarExtraInfo = string.Empty;
             mvarLastModifiedBy = string.Empty;
-            mvarLastModifiedDate = DateTime.Parse("01-Jan-1990");
+            mvarLastModifiedDate = new DateTime(1990, 1, 1);
             mvarHasDelayNotice = false;
             mvarHasCancelNotice = false;
             // This uses the reset time itself rather than the 1970 marker that GetByKey uses for a

@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using OAP;
 using Xunit;
 
@@ -22,9 +24,9 @@ namespace OAP.Tests
             }
         }
 
-        static void Record(string flightNo, DateTime date, decimal bagKgs)
+        static bool Record(string flightNo, DateTime date, decimal bagKgs)
         {
-            new clsBizman().InsertFlight(flightNo, date, "A6-EAA", "B777", "DXB-LHR", "08:00", "08:10", "08:05", "08:20",
+            return new clsBizman().InsertFlight(flightNo, date, "A6-EAA", "B777", "DXB-LHR", "08:00", "08:10", "08:05", "08:20",
                 100, 5, 2, 8, 30, 120, bagKgs, 4, 250.75m, 10m, "B12", "G7");
         }
 
@@ -41,7 +43,7 @@ namespace OAP.Tests
         }
 
         [Fact]
-        public void SelectRequestGivesTheStationsRequestsOrNullWithoutServer()
+        public void SelectRequestGivesTheStationsRequestsAndEachCallFailsWithoutServer()
         {
             int first = Convert.ToInt32(Scalar("INSERT INTO Request (BaseStation) VALUES (@p0); SELECT MAX(RequestId) FROM Request", "DXB"));
             Scalar("INSERT INTO Request (BaseStation) VALUES (@p0)", "LHR");
@@ -55,6 +57,8 @@ namespace OAP.Tests
             try
             {
                 Assert.Null(new clsBizman().SelectRequest());
+                Assert.False(Record("EK404", new DateTime(2026, 12, 14), 0m));
+                Assert.False(new clsBizman().Tracking(42, new DateTime(2026, 12, 14), 3));
             }
             finally
             {
@@ -80,11 +84,12 @@ namespace OAP.Tests
         public void GetByKeyLoadsEveryFieldOfTheRowOrFalse()
         {
             var day = new DateTime(2026, 12, 20);
-            Record("QR100", day, 12.5m);
+            Assert.True(Record("QR100", day, 12.5m));
             var flight = new clsFlight();
             flight.FlightID = Convert.ToInt32(new clsFlight().GetByDate(day).Rows[0]["FlightID"]);
 
             Assert.True(flight.GetByKey());
+            Assert.Equal(ConnectionState.Closed, flight.cnnCls.State);
             Assert.Equal(new object[] { "QR100", day, "A6-EAA", "B777", "DXB-LHR", "08:00", "08:10", "08:05", "08:20", "B12", "G7" },
                 new object[] { flight.FlightNo, flight.FlightDate, flight.ACRegNo, flight.ACType, flight.Route, flight.ScheduledTime,
                     flight.ActualTime, flight.EstimatedTime, flight.ChockTime, flight.ParkingBay, flight.Gate });
@@ -94,17 +99,33 @@ namespace OAP.Tests
             Assert.Equal(new object[] { "A", "PAX", "---", "OPN", "USR", -1 },
                 new object[] { flight.ArrDep, flight.FlightType, flight.FlightNature, flight.Status, flight.Source, flight.LinkedFlight });
 
+            flight.FlightID = Convert.ToInt32(Scalar("INSERT INTO Flight (FlightNo, FlightDate) VALUES (@p0, @p1); SELECT MAX(FlightID) FROM Flight", "QR101", day));
+            Assert.True(flight.GetByKey());
+            Assert.Equal(new[] { 0, 0 }, new[] { flight.ADL, flight.BagPcs });
+            Assert.Equal(0m, flight.BagKgs);
+
             var missing = new clsFlight();
             missing.FlightID = 999999;
             Assert.False(missing.GetByKey());
             Assert.Equal("OPN", missing.Status);
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ar-SA");
+            try
+            {
+                Assert.Equal(new DateTime(1990, 1, 1), new clsFlight().FlightDate);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
         public void TrackingWritesTheRowWithThisWorkstation()
         {
             var date = new DateTime(2026, 12, 14, 9, 30, 0);
-            new clsBizman().Tracking(42, date, 3);
+            Assert.True(new clsBizman().Tracking(42, date, 3));
 
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Tracking WHERE RequestId = @p0 AND [Date] = @p1 AND Computer = @p2 " +
                 "AND UserId = @p3 AND BaseStation = @p4 AND Status = @p5", 42, date, "PC1", "tester", "DXB", 3)));
