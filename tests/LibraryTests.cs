@@ -9,8 +9,8 @@ using Xunit;
 
 namespace OAP.Tests
 {
-    /// <summary>The jobs of the library, each run against the SQL Server stand-in.</summary>
-    public class JobTests : IClassFixture<Server>
+    /// <summary>The calls of the library, each run against the SQL Server stand-in.</summary>
+    public class LibraryTests : IClassFixture<Server>
     {
         /// <summary>Runs parameterised SQL on a connection of its own and gives the first value.</summary>
         static object Scalar(string sql, params object[] values)
