@@ -987,9 +987,9 @@ namespace OAP
         }
          
         /// <summary>
-        /// Restores the defaults for a blank flight. This does not touch SSR's loader, the counts,
-        /// the load weights, FlightDateTo, UserId or the other fields not listed, which keep their
-        /// previous values.
+        /// Restores the defaults for a blank flight. This does not touch the counts, the load
+        /// weights, FlightDateTo, UserId or the other fields not listed, which keep their previous
+        /// values.
         /// </summary>
         public void ResetAll()
         {
